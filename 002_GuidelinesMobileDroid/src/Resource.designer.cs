@@ -1,0 +1,17 @@
+#pragma warning disable 1591
+
+namespace Guidelines.Mobile.Droid
+{
+	/// <summary>
+	/// Узел ресурсов для поиска во время выполнения (актуализируется в зависимости от текущих ресурсов)
+	/// </summary>
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
+	public partial class Resource
+	{
+		static Resource()
+		{
+			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+		}
+	}
+}
+#pragma warning restore 1591
