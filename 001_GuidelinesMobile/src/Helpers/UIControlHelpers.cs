@@ -1,5 +1,4 @@
 using Syncfusion.SfNumericTextBox.XForms;
-using Syncfusion.SfRichTextEditor.XForms;
 using Syncfusion.XForms.TextInputLayout;
 using System.Drawing;
 using Color = Xamarin.Forms.Color;

@@ -1,8 +1,6 @@
 using Guidelines.Models.Helpers;
 using Guidelines.Models.Interfaces;
 using Guidelines.Models.Models.App;
-using Guidelines.Mobile.ViewModels;
-using Guidelines.Mobile.Views.Gentamicin;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

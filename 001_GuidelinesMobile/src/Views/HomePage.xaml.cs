@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Guidelines.Models.Models.App;
 using Guidelines.Models.Interfaces;
 using Guidelines.Models.Services;
-using Guidelines.Models.ViewModels;
 using Guidelines.Models.Helpers;
 using Guidelines.Mobile.Services;
 using Guidelines.Models.Enums;

@@ -1,7 +1,6 @@
 using Guidelines.Models.Interfaces;
 using Guidelines.Models.Models.App;
 using Guidelines.Models.Services;
-using Guidelines.Models.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -46,7 +45,7 @@ namespace Guidelines.Mobile.Views
             // Only a Success status updates the cache; on any other status the local groups stay
             // as they were.
             var appNewsGroupsResponse = await apiServlice.GetAppNewsGroupsAsync(appConfig.BaseNewsApiUrl);
-            if(appNewsGroupsResponse.Status == Models.Enums.ResponseStatus.Success)
+            if(appNewsGroupsResponse.Status == Guidelines.Models.Enums.ResponseStatus.Success)
             {
                 var remoteNewsGroups = appNewsGroupsResponse.Content;
 

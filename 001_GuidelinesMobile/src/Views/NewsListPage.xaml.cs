@@ -1,10 +1,7 @@
-using Guidelines.Mobile.ViewModels;
 using Guidelines.Models.Enums;
-using Guidelines.Models.Extensions;
 using Guidelines.Models.Interfaces;
 using Guidelines.Models.Models.App;
 using Guidelines.Models.Services;
-using Guidelines.Models.ViewModels;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -36,7 +36,7 @@ namespace Guidelines.Mobile.Views
             var apiService = new ApiService();
             var response = await apiService.GetAppNotifcationsAsync();
 
-            if (response.Status == Models.Enums.ResponseStatus.Ok)
+            if (response.Status == Guidelines.Models.Enums.ResponseStatus.Ok)
             {
                 await DependencyService.Get<ISqliteService>().SaveAppPushNotifications(response.Content);
             }

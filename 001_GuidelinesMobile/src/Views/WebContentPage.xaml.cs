@@ -1,6 +1,4 @@
 using Guidelines.Mobile.Custom;
-using Guidelines.Mobile.Interfaces;
-using Guidelines.Mobile.ViewModels;
 using Guidelines.Models.Interfaces;
 using Guidelines.Models.Models.App;
 using Guidelines.Models.Services;

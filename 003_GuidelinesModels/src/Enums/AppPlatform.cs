@@ -1,0 +1,7 @@
+namespace Guidelines.Models.Enums
+{
+    public enum AppPlatform
+    {
+        Android
+    }
+}

@@ -1,0 +1,9 @@
+namespace Guidelines.Models.Enums
+{
+    public enum CalculatorType
+    {
+        Creatinine,
+        Gentamicin,
+        Vancomycin
+    }
+}

@@ -1,0 +1,13 @@
+using SQLite;
+
+namespace Guidelines.Models.Models.App
+{
+    public class AppNote
+    {
+        [PrimaryKey, AutoIncrement]
+        public int Id { get; set; }
+        public int GuidelineId { get; set; }
+        public string Name { get; set; }
+        public string Note { get; set; }
+    }
+}
