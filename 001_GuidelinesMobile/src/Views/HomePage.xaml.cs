@@ -306,7 +306,7 @@ namespace Guidelines.Mobile.Views
             }
             else if (e.Url.ToLower().EndsWith("renravioggc://calculator_gen"))
             {
-                var contentPage = new GentamicinCalculatorInputPage();
+                var contentPage = new NavigationPage(new GentamicinCalculatorInputPage());
                 var mainPage = ((MainPage)Application.Current.MainPage);
                 mainPage.Detail = contentPage;
 
@@ -315,7 +315,7 @@ namespace Guidelines.Mobile.Views
             }
             else if (e.Url.ToLower().EndsWith("renravioggc://calculator_van"))
             {
-                var contentPage = new VancomycinCalculatorInputPage();
+                var contentPage = new NavigationPage(new VancomycinCalculatorInputPage());
                 var mainPage = ((MainPage)Application.Current.MainPage);
                 mainPage.Detail = contentPage;
 
@@ -324,7 +324,7 @@ namespace Guidelines.Mobile.Views
             }
             else if (e.Url.ToLower().EndsWith("renravioggc://calculator_cre"))
             {
-                var contentPage = new CreatinineCalulatorInputPage();
+                var contentPage = new NavigationPage(new CreatinineCalulatorInputPage());
                 var mainPage = ((MainPage)Application.Current.MainPage);
                 mainPage.Detail = contentPage;
 

@@ -92,10 +92,10 @@ namespace Guidelines.Mobile.Views
             // Re-reads every field from the controls rather than trusting the values the handlers
             // passed out, so a segment change that raised no event or an out value left by a
             // failed range check is overwritten. A null or unparsable box yields 0 here.
-            double.TryParse(InputAge.Value.ToString(), out _age);
-            double.TryParse(InputWeight.Value.ToString(), out _weight);
-            double.TryParse(InputHeight.Value.ToString(), out _height);
-            double.TryParse(InputCreatinine.Value.ToString(), out _creatinine);
+            double.TryParse(InputAge.Value?.ToString(), out _age);
+            double.TryParse(InputWeight.Value?.ToString(), out _weight);
+            double.TryParse(InputHeight.Value?.ToString(), out _height);
+            double.TryParse(InputCreatinine.Value?.ToString(), out _creatinine);
             
             // Zero from an empty box fails this check and keeps the button disabled, so the
             // Calculator is only built once all four values are positive.

@@ -24,8 +24,7 @@ namespace Guidelines.Models.Repositories
             {
                 if (_connection == null)
                 {
-                    var folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-                    Directory.CreateDirectory(folder);
+                    var folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
                     var version = string.Concat(_databaseVersion.Select(c => char.IsLetterOrDigit(c) ? c : '_'));
                     _connection = new SQLiteAsyncConnection(Path.Combine(folder, $"guidelines_{version}.db3"));
                 }
