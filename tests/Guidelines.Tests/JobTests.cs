@@ -98,10 +98,9 @@ namespace Guidelines.Tests
             using var server = StandIn.Server();
             var home = StandIn.NewFolder();
             StandIn.Run(server.Url, home, "type EntryUsername clinician", "type EntryPassword handbook", "press Sign In");
-            var config = Path.Combine(server.Data, "uk.co.renlarix.guidelines.mobile", "config.json");
-            File.WriteAllText(config, File.ReadAllText(config).Replace("\"LastUpdatedId\": 1", "\"LastUpdatedId\": 2").Replace("Sepsis pathway updated", "Asthma pathway updated"));
-            var notifications = Path.Combine(server.Data, "uk.co.renlarix.guidelines.mobile", "notifications.json");
-            File.WriteAllText(notifications, File.ReadAllText(notifications).Replace("[", "[ { \"Id\": 3, \"Name\": \"Pump recall\", \"Content\": \"Recall.\", \"SendDate\": \"2026-12-10T08:00:00\" },"));
+            server.EditData("config.json", "\"LastUpdatedId\": 1", "\"LastUpdatedId\": 2");
+            server.EditData("config.json", "Sepsis pathway updated", "Asthma pathway updated");
+            server.EditData("notifications.json", "[", "[ { \"Id\": 3, \"Name\": \"Pump recall\", \"Content\": \"Recall.\", \"SendDate\": \"2026-12-10T08:00:00\" },");
 
             var output = StandIn.Run(server.Url, home, "yes");
             Assert.Contains("alert: Update Available", output);
@@ -259,8 +258,7 @@ namespace Guidelines.Tests
         public void J18_CalculatorTestsReportMismatchesAndCopy()
         {
             using var server = StandIn.Server();
-            var tests = Path.Combine(server.Data, "uk.co.renlarix.guidelines.mobile", "calculatortests.json");
-            File.WriteAllText(tests, File.ReadAllText(tests).Replace("\"DoseNote\": \"400 mg\"", "\"DoseNote\": \"440 mg\""));
+            server.EditData("calculatortests.json", "\"DoseNote\": \"400 mg\"", "\"DoseNote\": \"440 mg\"");
             var output = StandIn.Run(server.Url, StandIn.NewFolder(), "type EntryUsername clinician", "type EntryPassword handbookcalctest",
                 "press Sign In", "menu", "tap 2", "press Run Tests", "press Copy");
             Assert.Contains("2. [menu_home] | Calculator Tests", After(output, "menu"));

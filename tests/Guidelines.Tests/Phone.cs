@@ -80,6 +80,15 @@ namespace Guidelines.Tests
             return server;
         }
 
+        /// <summary>
+        /// Edits one of the server's data files of the sample package, as a content editor would.
+        /// </summary>
+        public void EditData(string file, string text, string replacement)
+        {
+            var path = Path.Combine(Data, "uk.co.renlarix.guidelines.mobile", file);
+            File.WriteAllText(path, File.ReadAllText(path).Replace(text, replacement));
+        }
+
         public static StandIn Device(string server, string home) => new StandIn("Device", $"--server {server} --home \"{home}\"");
 
         /// <summary>
