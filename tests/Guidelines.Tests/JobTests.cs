@@ -93,6 +93,15 @@ namespace Guidelines.Tests
         }
 
         [Fact]
+        public void J05_HomePageWithoutATemplateSaysTheConfigIsInvalid()
+        {
+            using var server = StandIn.Server();
+            server.EditData("config.json", "\"Home - Highlight Box\"", "\"Home - Highlight\"");
+            var output = StandIn.Run(server.Url, StandIn.NewFolder(), "type EntryUsername clinician", "type EntryPassword handbook", "press Sign In", "menu", "tap 1");
+            Assert.Contains("== HomePage\nbar: #FF00B65B\nweb:\n  App Config invaid, please contact support.", After(output, "tap 1"));
+        }
+
+        [Fact]
         public void J06_UpdateCheckOffersTheUpdateThenShowsANewNotificationOnce()
         {
             using var server = StandIn.Server();
@@ -207,6 +216,7 @@ namespace Guidelines.Tests
         public void J13_NotificationsNewestFirst()
         {
             var output = _phone.Run("menu", "tap 7");
+            Assert.Contains("== NotificationsPage \"Notifcations\"", output);
             Assert.Contains("1. Formulary change | Co-amoxiclav is now restricted. | Sent: 01/12/2026 14:30\n  2. Welcome", output);
         }
 

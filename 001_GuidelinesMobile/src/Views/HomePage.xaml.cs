@@ -198,6 +198,9 @@ namespace Guidelines.Mobile.Views
                 var htmlSource = new HtmlWebViewSource();
                 htmlSource.BaseUrl = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments));
                 htmlSource.Html = $"App Config invaid, please contact support.";
+
+                _webView = new HybridWebView { Source = htmlSource };
+                this.WebStackLayout.Children.Add(_webView);
             }
         }
 

@@ -19,9 +19,9 @@ namespace Guidelines.Mobile.Views
 
         public NotificationsPage()
         {
-            Title = "Notifcations";
-
             InitializeComponent();
+
+            Title = "Notifcations";
         }
 
         protected override async void OnAppearing()
