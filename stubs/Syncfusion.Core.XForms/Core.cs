@@ -8,9 +8,7 @@ namespace Syncfusion.XForms.TextInputLayout
 {
     public enum ContainerType
     {
-        Filled,
-        Outlined,
-        None
+        Filled
     }
 
     /// <summary>

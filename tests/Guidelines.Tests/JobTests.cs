@@ -80,7 +80,6 @@ namespace Guidelines.Tests
         public void J05_HomePageIsBuiltFromTheTemplatesAndItsLinksWork()
         {
             var output = _phone.Run("link 9", "press ToolbarItemBookmark", "ok", "back", "link 2", "back", "link 6", "back", "link 13");
-            var home = After(output, "back");
             Assert.Contains("bar: #FF00B65B", output);
             Assert.Contains("[link 1: [image home_handbook.png]Therapeutics Handbook -> guidelinesapp://navigate=Guidelines]", output);
             Assert.Contains("[link 5: [image home_updates.png]Medicines Updates -> guidelinesapp://navigate=NewsFeed]", output);
