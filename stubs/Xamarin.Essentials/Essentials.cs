@@ -17,22 +17,25 @@ namespace Xamarin.Essentials
     }
 
     /// <summary>
-    /// Key-value storage kept in the app's folder; each call completes at once, as on the phone.
+    /// Key-value storage kept in the app's folder. A read runs on a worker thread, as on Android.
     /// </summary>
     public static class SecureStorage
     {
+        static readonly object _lock = new object();
+
         static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".securestorage");
 
         static Dictionary<string, string> Load()
         {
             var values = new Dictionary<string, string>();
-            if (File.Exists(FilePath))
-                foreach (var line in File.ReadAllLines(FilePath))
-                {
-                    var parts = line.Split(new[] { '\t' }, 2);
-                    if (parts.Length == 2)
-                        values[Uri.UnescapeDataString(parts[0])] = Uri.UnescapeDataString(parts[1]);
-                }
+            lock (_lock)
+                if (File.Exists(FilePath))
+                    foreach (var line in File.ReadAllLines(FilePath))
+                    {
+                        var parts = line.Split(new[] { '\t' }, 2);
+                        if (parts.Length == 2)
+                            values[Uri.UnescapeDataString(parts[0])] = Uri.UnescapeDataString(parts[1]);
+                    }
             return values;
         }
 
@@ -41,10 +44,11 @@ namespace Xamarin.Essentials
             var lines = new List<string>();
             foreach (var pair in values)
                 lines.Add(Uri.EscapeDataString(pair.Key) + "\t" + Uri.EscapeDataString(pair.Value));
-            File.WriteAllLines(FilePath, lines);
+            lock (_lock)
+                File.WriteAllLines(FilePath, lines);
         }
 
-        public static Task<string> GetAsync(string key) => Task.FromResult(Load().TryGetValue(key, out var value) ? value : null);
+        public static Task<string> GetAsync(string key) => Task.Run(() => Load().TryGetValue(key, out var value) ? value : null);
 
         public static Task SetAsync(string key, string value)
         {

@@ -79,8 +79,11 @@ namespace Guidelines.Tests
         [Fact]
         public void J05_HomePageIsBuiltFromTheTemplatesAndItsLinksWork()
         {
-            var output = _phone.Run("link 9", "press ToolbarItemBookmark", "ok", "back", "link 2", "back", "link 6", "back", "link 13");
+            var output = _phone.Run("link guidelinesapp://navigate=Nowhere", "link guidelinesapp://navigatebyscreenname=Nowhere",
+                "link 9", "press ToolbarItemBookmark", "ok", "back", "link 2", "back", "link 6", "back", "link 13");
             Assert.Contains("bar: #FF00B65B", output);
+            Assert.StartsWith("> link guidelinesapp://navigate=Nowhere\n== HomePage", After(output, "link guidelinesapp://navigate=Nowhere"));
+            Assert.StartsWith("> link guidelinesapp://navigatebyscreenname=Nowhere\n== HomePage", After(output, "link guidelinesapp://navigatebyscreenname=Nowhere"));
             Assert.Contains("[link 1: [image home_handbook.png]Therapeutics Handbook -> guidelinesapp://navigate=Guidelines]", output);
             Assert.Contains("[link 5: [image home_updates.png]Medicines Updates -> guidelinesapp://navigate=NewsFeed]", output);
             Assert.Contains("Sepsis pathway updated", output);

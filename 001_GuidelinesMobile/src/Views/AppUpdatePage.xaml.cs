@@ -103,6 +103,7 @@ namespace Guidelines.Mobile.Views
                 await db.SaveAppGuidelineCategoriesAsync(appUpdates.Content.AppGuidelineCategories);
 
                 NavigateToNextPage(false);
+                return;
 
             }
 

@@ -30,10 +30,16 @@ namespace Guidelines.Mobile.Views
 
 		private async void ItemsListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
+			// Clearing the selection below raises SelectionChanged again with nothing selected;
+			// this check ends that call.
+			if (ItemsListView.SelectedItem == null)
+				return;
+
 			// Single selection mode means CurrentSelection holds the tapped row first.
 			GuidelinePage page = new GuidelinePage(e.CurrentSelection[0] as AppGuideline);
 
 			await Navigation.PushAsync(page);
+			ItemsListView.SelectedItem = null;
 		}
 
 		private async System.Threading.Tasks.Task DisplayList()

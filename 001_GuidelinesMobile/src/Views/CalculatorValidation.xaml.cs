@@ -101,8 +101,8 @@ namespace Guidelines.Mobile.Views
                 Html = htmlContent
             };
 
-            // Each call adds a new web view under the ones already in the layout, so earlier
-            // reports remain on the page.
+            // Each call replaces the web view already in the layout, so only the latest report shows.
+            WebStackLayout.Children.Clear();
             WebStackLayout.Children.Add(this._webView);
         }
 

@@ -34,7 +34,7 @@ namespace Guidelines.Mobile.Views
             NavigationPage.SetBackButtonTitle(this, "");
             // A null or empty MenuItemsJson leaves _menuItems null, which is handled in
             // OnAppearing.
-            _menuItems = JsonConvert.DeserializeObject<List<AppGuidelineMenuItem>>(_appGuideline.MenuItemsJson);
+            _menuItems = JsonConvert.DeserializeObject<List<AppGuidelineMenuItem>>(_appGuideline.MenuItemsJson ?? string.Empty);
         }
 
         protected override async void OnAppearing()

@@ -63,7 +63,7 @@ namespace Guidelines.Mobile.Views
 
             var response = await apiService.GetAppUpdateCheckAsync();
 
-            var localNotificationId = await SecureStorage.GetAsync(Config.LastNotifcationId).ConfigureAwait(false);
+            var localNotificationId = await SecureStorage.GetAsync(Config.LastNotifcationId);
 
             // With no stored id the baseline is -1, so any notification id of 0 or more counts as
             // new.
@@ -232,8 +232,10 @@ namespace Guidelines.Mobile.Views
                 }
 
                 // Cancel is set before leaving the handler so the web view stays on the home page
-                // while the app navigates.
+                // while the app navigates; a name that matches no screen does nothing.
                 e.Cancel = true;
+
+                if (targetScreen == null) return;
 
                 if (targetScreen.Type == "Url")
                 {
@@ -264,6 +266,8 @@ namespace Guidelines.Mobile.Views
                 }
 
                 e.Cancel = true;
+
+                if (targetScreen == null) return;
 
                 if (targetScreen.Type == "Url")
                 {

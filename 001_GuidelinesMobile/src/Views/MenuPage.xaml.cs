@@ -122,7 +122,7 @@ namespace Guidelines.Mobile.Views
         /// </summary>
         async Task SetPushId()
         {
-            string cachedToken = await SecureStorage.GetAsync(Config.CachedDeviceTokenKey).ConfigureAwait(false);
+            string cachedToken = await SecureStorage.GetAsync(Config.CachedDeviceTokenKey);
 
             // The token must be longer than ten characters. A token of exactly ten shows the zero
             // placeholder.

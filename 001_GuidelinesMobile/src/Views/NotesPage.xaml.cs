@@ -30,8 +30,14 @@ namespace Guidelines.Mobile.Views
 
         async void ItemsListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // Clearing the selection below raises SelectionChanged again with nothing selected;
+            // this check ends that call.
+            if (ItemsListView.SelectedItem == null)
+                return;
+
             var guidelinePage = new GuidelinePage(e.CurrentSelection[0] as AppGuideline);
             await Navigation.PushAsync(guidelinePage);
+            ItemsListView.SelectedItem = null;
         }
 
         async Task DisplayList()

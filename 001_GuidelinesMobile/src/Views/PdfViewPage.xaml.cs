@@ -44,7 +44,8 @@ namespace Guidelines.Mobile.Views
             try
             {
                 string filePath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), _pdfFileName);
-                // The stream stays open for the viewer to read and is kept in a field.
+                // The stream stays open for the viewer to read and is kept in a field until the page
+                // disappears.
                 _pdfFileStream = new FileStream(filePath, FileMode.Open);
                 pdfViewerControl.InputFileStream = _pdfFileStream;
             }
@@ -64,9 +65,10 @@ namespace Guidelines.Mobile.Views
         {
             base.OnDisappearing();
 
-            // The viewer is unloaded and disposed each time the page disappears.
+            // The viewer is unloaded and disposed, and the file closed, each time the page disappears.
             pdfViewerControl.Unload();
             pdfViewerControl.Dispose();
+            _pdfFileStream?.Dispose();
 
             // On Android, forces collection right away to release the viewer's memory.
             if (Device.RuntimePlatform == Device.Android)

@@ -17,9 +17,9 @@ namespace Guidelines.Models.Models.App
         public string Reference { get; set; }
         public string Url { get; set; }
         /// <summary>
-        /// The contents menu written by HTMLDocumentService; empty for a guideline built on the
+        /// The contents menu written by HTMLDocumentService; null for a guideline built on the
         /// device.
         /// </summary>
-        public string MenuItemsJson { get; set; } = string.Empty;
+        public string MenuItemsJson { get; set; }
     }
 }
