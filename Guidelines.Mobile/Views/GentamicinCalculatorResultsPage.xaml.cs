@@ -24,10 +24,10 @@ namespace Guidelines.Mobile.Views
 
             DoseNote.Text = _calculator.DoseNote;
             DoseNoteFrequency.Text = _calculator.DoseNoteFrequency;
-            IdealBodyWeight.Text = (_calculator.IdealBodyWeight.ToString());
-            Height.Text = (_calculator.Height.ToString());
-            DisplayWeight.Text = (_calculator.DisplayWeight.ToString());
-            CreateinineCL.Text = (_calculator.CreateinineCL.ToString());
+            IdealBodyWeight.Text = _calculator.IdealBodyWeight.ToString();
+            Height.Text = _calculator.Height.ToString();
+            DisplayWeight.Text = _calculator.DisplayWeight.ToString();
+            CreateinineCL.Text = _calculator.CreateinineCL.ToString();
         }
     }
 }

@@ -22,7 +22,7 @@ namespace Guidelines.Mobile.Views
         int _fontSize = 100;
 
         private const string _apiBaseUrl = "http://app.prescribing-guidance.example/api/";
-        private const string _legcayBaseUrl = "file:///data/user/0/uk.co.renlarix.guidelines.mobile/files/";
+        private const string _legacyBaseUrl = "file:///data/user/0/uk.co.renlarix.guidelines.mobile/files/";
         private const string _legacyBaseMediaUrl = "http://app.prescribing-guidance.example/media/uploads/";
         private const string _mediaPrefix = "media:";
         private const string _guidelinePrefix = "guideline:";
@@ -102,8 +102,7 @@ namespace Guidelines.Mobile.Views
             // which resets to 100.
             this._fontSize += 10;
             if (this._fontSize > 150) { this._fontSize = 100; }
-            string str = string.Format("document.body.style.fontSize = '{0}%'", (object)this._fontSize);
-            await this._webView.EvaluateJavaScriptAsync(str);
+            await this._webView.EvaluateJavaScriptAsync(string.Format("document.body.style.fontSize = '{0}%'", this._fontSize));
         }
 
         async Task LoadHtmlFromTemplate()
@@ -184,9 +183,9 @@ namespace Guidelines.Mobile.Views
             {
                 url = url.Replace(_mediaPrefix, "");
             }
-            if (url.Contains(_legcayBaseUrl))
+            if (url.Contains(_legacyBaseUrl))
             {
-                url = url.Replace(_legcayBaseUrl, "");
+                url = url.Replace(_legacyBaseUrl, "");
             }
             if (url.Contains(_legacyBaseMediaUrl))
             {
@@ -231,10 +230,10 @@ namespace Guidelines.Mobile.Views
             if (url.StartsWith("file:///%7BlocalLink:"))
             {
                 var startIndex = url.IndexOf("file:///%7BlocalLink:") + 21;
-                var tempStr = url.Substring(startIndex, url.IndexOf("%7D") - startIndex);
+                var guidelineIdText = url.Substring(startIndex, url.IndexOf("%7D") - startIndex);
                 // Convert.ToInt32 throws on non-numeric text, unlike the TryParse used in the
                 // other branches.
-                var guidelineId = Convert.ToInt32(tempStr);
+                var guidelineId = Convert.ToInt32(guidelineIdText);
                 var appGuideline = AsyncUtil.RunSync(() => { return DependencyService.Get<ISqliteService>().GetAppGuidelineByIdAsync(guidelineId); });
                 if (appGuideline != null)
                 {
@@ -283,7 +282,7 @@ namespace Guidelines.Mobile.Views
                 if (htmlFileName != null && htmlFileName.Length > 5)
                 {
                     var appGuideline = AsyncUtil.RunSync(() => { return DependencyService.Get<ISqliteService>().GetAppGuidelinesAsync(); }).FirstOrDefault(
-                        x => x.Reference == htmlFileName.ToString());
+                        x => x.Reference == htmlFileName);
                     if (appGuideline != null)
                     {
                         var page = new GuidelinePage(appGuideline);

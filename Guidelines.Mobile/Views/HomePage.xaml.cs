@@ -110,8 +110,8 @@ namespace Guidelines.Mobile.Views
                 var highlightHTMLTemplate = _appConfig.AppScreenTemplates.First(x => x.Type.Equals("Home - Highlight Box")).HTMLContent;
 
                 var sqliteService = DependencyService.Get<ISqliteService>();
-                var dbResultGuidelines = await sqliteService.GetAppNotes();
-                var noteCount = dbResultGuidelines.Count;
+                var dbResultNotes = await sqliteService.GetAppNotes();
+                var noteCount = dbResultNotes.Count;
                 var dbResultBookmarks = await sqliteService.GetAppFavourites();
                 var favouriteCount = dbResultBookmarks.Count;
 
@@ -289,7 +289,7 @@ namespace Guidelines.Mobile.Views
             {
                 // A non-numeric id or an unknown guideline leaves Cancel untouched and the web
                 // view handles the URL itself.
-                if ((int.TryParse(e.Url.Replace("guidelinesapp://guidelineid=", ""), out guidelineId)))
+                if (int.TryParse(e.Url.Replace("guidelinesapp://guidelineid=", ""), out guidelineId))
                 {
                     // The handler is synchronous and must set Cancel before it returns, so the
                     // lookup blocks here.

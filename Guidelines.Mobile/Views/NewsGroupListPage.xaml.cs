@@ -41,10 +41,10 @@ namespace Guidelines.Mobile.Views
             var appConfig = await DependencyService.Get<ISqliteService>().GetAppConfigAsync();
 
             // Get the news group titles
-            var apiServlice = new ApiService();
+            var apiService = new ApiService();
             // Only a Success status updates the cache; on any other status the local groups stay
             // as they were.
-            var appNewsGroupsResponse = await apiServlice.GetAppNewsGroupsAsync(appConfig.BaseNewsApiUrl);
+            var appNewsGroupsResponse = await apiService.GetAppNewsGroupsAsync(appConfig.BaseNewsApiUrl);
             if(appNewsGroupsResponse.Status == Guidelines.Models.Enums.ResponseStatus.Success)
             {
                 var remoteNewsGroups = appNewsGroupsResponse.Content;
@@ -85,8 +85,8 @@ namespace Guidelines.Mobile.Views
         private async System.Threading.Tasks.Task DisplayList()
         {
             // Get local data to display
-            var localNewsLGroups = (await DependencyService.Get<ISqliteService>().GetAppNewsGroups()).ToList();
-            ItemsListView.ItemsSource = localNewsLGroups;
+            var localNewsGroups = (await DependencyService.Get<ISqliteService>().GetAppNewsGroups()).ToList();
+            ItemsListView.ItemsSource = localNewsGroups;
 
             if (_checkRemoteData) {
                 await GetRemoteData();

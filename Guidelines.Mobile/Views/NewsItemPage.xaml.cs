@@ -35,7 +35,7 @@ namespace Guidelines.Mobile.Views
             // once.
             if (_webView == null)
             {
-                await (LoadHtmlFromTemplate());
+                await LoadHtmlFromTemplate();
             }
         }
 
@@ -43,10 +43,10 @@ namespace Guidelines.Mobile.Views
         {
             // Get config settings
             var appConfigSettings = await DependencyService.Get<ISqliteService>().GetAppConfigAsync();
-            var appConfigScreens = Newtonsoft.Json.JsonConvert.DeserializeObject<AppConfig>(appConfigSettings.AppConfigJson);
+            var appConfig = Newtonsoft.Json.JsonConvert.DeserializeObject<AppConfig>(appConfigSettings.AppConfigJson);
             // Throws if no template has the type "Generic Screen", since FirstOrDefault then
             // yields null.
-            var htmlTemplate = appConfigScreens.AppScreenTemplates.FirstOrDefault(x => x.Type.Equals("Generic Screen")).HTMLContent;
+            var htmlTemplate = appConfig.AppScreenTemplates.FirstOrDefault(x => x.Type.Equals("Generic Screen")).HTMLContent;
             htmlTemplate = htmlTemplate.Replace("{{html-content}}", _appNewsItem.Content);
 
             // Fix links

@@ -48,11 +48,11 @@ namespace Guidelines.Mobile.Views
 
         private async System.Threading.Tasks.Task DisplayList()
         {
-            var apd = await DependencyService.Get<ISqliteService>().GetAppPushNotifications();
+            var appPushNotifications = await DependencyService.Get<ISqliteService>().GetAppPushNotifications();
             // Ordered by Id descending; newest first only holds while higher Ids mean later
             // notifications.
-            var apdl = apd.OrderByDescending(x => x.Id).ToList();
-            ItemsListView.ItemsSource = apdl;
+            var orderedNotifications = appPushNotifications.OrderByDescending(x => x.Id).ToList();
+            ItemsListView.ItemsSource = orderedNotifications;
 
             if (_checkRemoteData)
             {
