@@ -3,7 +3,7 @@ using Xunit;
 namespace Guidelines.Tests
 {
     /// <summary>
-    /// One test a job (shared/JOBS.md), run as a person runs it: the device stand-in starts the
+    /// One test a job, run as a person runs it: the device stand-in starts the
     /// real App against the server stand-in and is fed the commands a person types.
     /// </summary>
     [Collection("phone")]
@@ -26,7 +26,7 @@ namespace Guidelines.Tests
         }
 
         [Fact]
-        public void J01_FirstStartDownloadsThenRetryWorksOnceTheServerIsBack()
+        public void FirstStartDownloadsThenRetryWorksOnceTheServerIsBack()
         {
             var url = StandIn.FreeUrl();
             using var device = StandIn.Device(url, StandIn.NewFolder());
@@ -39,7 +39,7 @@ namespace Guidelines.Tests
         }
 
         [Fact]
-        public void J02_SignInChecksTheStoredCredentials()
+        public void SignInChecksTheStoredCredentials()
         {
             var output = StandIn.Run(_phone.Server.Url, StandIn.NewFolder(),
                 "press Sign In", "ok",
@@ -53,7 +53,7 @@ namespace Guidelines.Tests
         }
 
         [Fact]
-        public void J03_LaterStartGoesStraightToHome()
+        public void LaterStartGoesStraightToHome()
         {
             var output = _phone.Run();
             Assert.StartsWith("== HomePage", output.Substring(output.IndexOf("==")));
@@ -61,7 +61,7 @@ namespace Guidelines.Tests
         }
 
         [Fact]
-        public void J04_MenuListsScreensWithIconsAndOpensThem()
+        public void MenuListsScreensWithIconsAndOpensThem()
         {
             var home = _phone.NewHome();
             var output = StandIn.Run(_phone.Server.Url, home, "menu", "tap 3", "menu", "tap 9");
@@ -77,7 +77,7 @@ namespace Guidelines.Tests
         }
 
         [Fact]
-        public void J05_HomePageIsBuiltFromTheTemplatesAndItsLinksWork()
+        public void HomePageIsBuiltFromTheTemplatesAndItsLinksWork()
         {
             var output = _phone.Run("link guidelinesapp://navigate=Nowhere", "link guidelinesapp://navigatebyscreenname=Nowhere",
                 "link 9", "press ToolbarItemBookmark", "ok", "back", "link 2", "back", "link 6", "back", "link 13");
@@ -95,7 +95,7 @@ namespace Guidelines.Tests
         }
 
         [Fact]
-        public void J05_HomePageWithoutATemplateSaysTheConfigIsInvalid()
+        public void HomePageWithoutATemplateSaysTheConfigIsInvalid()
         {
             using var server = StandIn.Server();
             server.EditData("config.json", "\"Home - Highlight Box\"", "\"Home - Highlight\"");
@@ -104,7 +104,7 @@ namespace Guidelines.Tests
         }
 
         [Fact]
-        public void J06_UpdateCheckOffersTheUpdateThenShowsANewNotificationOnce()
+        public void UpdateCheckOffersTheUpdateThenShowsANewNotificationOnce()
         {
             using var server = StandIn.Server();
             var home = StandIn.NewFolder();
@@ -123,7 +123,7 @@ namespace Guidelines.Tests
         }
 
         [Fact]
-        public void J07_BrowseCategoriesAndVisibleGuidelinesInOrder()
+        public void BrowseCategoriesAndVisibleGuidelinesInOrder()
         {
             var output = _phone.Run("link 1", "tap 2", "tap 2");
             Assert.Contains("1. Infection | [arrow_white]\n  2. Medicine", After(output, "link 1"));
@@ -134,7 +134,7 @@ namespace Guidelines.Tests
         }
 
         [Fact]
-        public void J08_GuidelineContentsFontAndLinks()
+        public void GuidelineContentsFontAndLinks()
         {
             var output = _phone.Run("link 1", "tap 2", "tap 2", "press ToolbarItemContents", "tap 2", "press ToolbarItemFont",
                 "link 1", "back", "link 2", "back", "link 3", "back", "link 4", "back", "link 5", "back", "link 6", "back",
@@ -158,7 +158,7 @@ namespace Guidelines.Tests
         }
 
         [Fact]
-        public void J09_BookmarkToggleAndTheBookmarksList()
+        public void BookmarkToggleAndTheBookmarksList()
         {
             var output = _phone.Run("link 9", "press ToolbarItemBookmark", "ok", "back", "menu", "tap 4", "tap 1", "press ToolbarItemBookmark", "ok");
             Assert.Contains("alert: Bookmarks - Bookmark has been added", output);
@@ -170,7 +170,7 @@ namespace Guidelines.Tests
         }
 
         [Fact]
-        public void J10_NotesSaveEditEmailCancelAndDelete()
+        public void NotesSaveEditEmailCancelAndDelete()
         {
             var output = _phone.Run("link 9", "press ToolbarItemNote", "type EditorNotes Check lactate", "press Save", "ok",
                 "type EditorNotes Check lactate twice", "press ToolbarItemCancel", "yes", "back", "menu", "tap 5", "tap 1",
@@ -186,7 +186,7 @@ namespace Guidelines.Tests
         }
 
         [Fact]
-        public void J11_SearchMatchesNameOrContentOfVisibleGuidelines()
+        public void SearchMatchesNameOrContentOfVisibleGuidelines()
         {
             var output = _phone.Run("link 2", "type entry1 PENIcillin", "type entry1 asthma", "tap 1");
             var penicillin = After(output, "type entry1 PENIcillin");
@@ -198,7 +198,7 @@ namespace Guidelines.Tests
         }
 
         [Fact]
-        public void J12_NewsGroupsItemsAndAnItemPage()
+        public void NewsGroupsItemsAndAnItemPage()
         {
             var home = _phone.NewHome();
             var output = StandIn.Run(_phone.Server.Url, home, "link 5", "tap 1", "tap 1", "link 1", "link 2");
@@ -215,7 +215,7 @@ namespace Guidelines.Tests
         }
 
         [Fact]
-        public void J13_NotificationsNewestFirst()
+        public void NotificationsNewestFirst()
         {
             var output = _phone.Run("menu", "tap 7");
             Assert.Contains("== NotificationsPage \"Notifcations\"", output);
@@ -223,7 +223,7 @@ namespace Guidelines.Tests
         }
 
         [Fact]
-        public void J14_HtmlScreenInTheGenericTemplate()
+        public void HtmlScreenInTheGenericTemplate()
         {
             var output = _phone.Run("menu", "tap 10", "link 1");
             Assert.Contains("== WebContentPage \"About the Handbook\"\nweb:\n  About the Handbook\n  Local prescribing guidance", output);
@@ -231,7 +231,7 @@ namespace Guidelines.Tests
         }
 
         [Fact]
-        public void J15_CreatinineClearance()
+        public void CreatinineClearance()
         {
             var output = _phone.Run("menu", "tap 8", "tap 1", "type InputAge 10", "type InputAge 60", "type InputWeight 80",
                 "type InputHeight 180", "type InputCreatinine 90", "pick InputGender 0", "press Calculate", "yes");
@@ -243,7 +243,7 @@ namespace Guidelines.Tests
         }
 
         [Fact]
-        public void J16_GentamicinDose()
+        public void GentamicinDose()
         {
             var output = _phone.Run("link 11", "type InputAge 85", "type InputWeight 50", "type InputHeight 160", "type InputCreatinine 150", "press Calculate", "yes");
             var results = After(output, "yes");
@@ -254,7 +254,7 @@ namespace Guidelines.Tests
         }
 
         [Fact]
-        public void J17_VancomycinIntermittentAndContinuous()
+        public void VancomycinIntermittentAndContinuous()
         {
             var output = _phone.Run("link 12", "type InputAge 60", "type InputWeight 80", "type InputHeight 180", "type InputCreatinine 90",
                 "pick InputGender 0", "press Calculate", "yes", "back", "pick InfusionType 1", "press Calculate", "yes");
@@ -267,7 +267,7 @@ namespace Guidelines.Tests
         }
 
         [Fact]
-        public void J18_CalculatorTestsReportMismatchesAndCopy()
+        public void CalculatorTestsReportMismatchesAndCopy()
         {
             using var server = StandIn.Server();
             server.EditData("calculatortests.json", "\"DoseNote\": \"400 mg\"", "\"DoseNote\": \"440 mg\"");
@@ -283,7 +283,7 @@ namespace Guidelines.Tests
         }
 
         [Fact]
-        public void J19_PdfLinkOpensTheFileFromTheDocumentsFolder()
+        public void PdfLinkOpensTheFileFromTheDocumentsFolder()
         {
             var home = _phone.NewHome();
             Directory.CreateDirectory(Path.Combine(home, "Documents"));
@@ -294,7 +294,7 @@ namespace Guidelines.Tests
         }
 
         [Fact]
-        public void J20_PushTokenIsRegisteredAndAChangedOneAnew()
+        public void PushTokenIsRegisteredAndAChangedOneAnew()
         {
             var output = _phone.Run("token 0123456789abcdef", "menu");
             Assert.Contains("footer: App Id: 0123456789", After(output, "menu"));
@@ -302,7 +302,7 @@ namespace Guidelines.Tests
         }
 
         [Fact]
-        public void J21_BackAtANonHomeRootReturnsHome()
+        public void BackAtANonHomeRootReturnsHome()
         {
             var output = _phone.Run("menu", "tap 3", "back", "back");
             Assert.Contains("== HomePage", After(output, "back", 1));
